@@ -16,7 +16,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
 
             public void Update(int barIdx)
             {
-                // A state carries over as BULL or BEAR; a structure added on this bar sets it to the structure's Type.
+                // A state carries over as BULL or BEAR until a structure sets it to its Type.
                 this.MinorState = Math.Sign(this.MinorState) * BULL;
                 this.MajorState = Math.Sign(this.MajorState) * BULL;
                 double close = this._bars.GetClose(barIdx);
@@ -30,16 +30,13 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                         this._initLow = this._bars.GetLow(barIdx);
                         return;
                     }
-
                     if (close > this._initHigh)
                         last = new Pivot(LL, this._initBarIdx, this._initLow, this._initHigh);
                     else if (close < this._initLow)
                         last = new Pivot(HH, this._initBarIdx, this._initHigh, this._initLow);
                     else
                         return;
-
-                    this._init = true;
-                    last.IsFixed = true;
+                    this._init = last.IsFixed = true;
                     this.MinorPivots.Add(last);
                     this.AddMajorPivot(barIdx, last);
                 }
@@ -66,26 +63,25 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                 int count = this.MinorPivots.Count;
                 if (this.MinorPivots[count - 1].Type > 0)
                 {
-                    this.BreakMinorPivot(barIdx, close, count - 3, this.StartsAtThirdLastMinorPivot);
-                    this.BreakMinorPivot(barIdx, close, count - 2, this.StartsAtSecondLastMinorPivotAlt);
+                    this.BreakMinorPivot(barIdx, count - 3, this.StartsAtThirdLastMinorPivot);
+                    this.BreakMinorPivot(barIdx, count - 2, this.StartsAtSecondLastMinorPivotAlt);
                 }
                 else
                 {
-                    this.BreakMinorPivot(barIdx, close, count - 2, this.StartsAtSecondLastMinorPivot);
-                    this.BreakMinorPivot(barIdx, close, count - 3, this.StartsAtThirdLastMinorPivotAlt);
+                    this.BreakMinorPivot(barIdx, count - 2, this.StartsAtSecondLastMinorPivot);
+                    this.BreakMinorPivot(barIdx, count - 3, this.StartsAtThirdLastMinorPivotAlt);
                 }
 
                 if (this.MajorPivots[this.MajorPivots.Count - 1].Type < 0)
                 {
-                    if (!this.BreakMajorPivot(barIdx, close, this._lastLowerMajorPivot, this.StartsAtLastMajorPivot, false))
-                        this.BreakMajorPivot(barIdx, close, this.WeakSwingHigh, this.StartsAtWeakSwingHigh, true);
+                    if (!this.BreakMajorPivot(barIdx, this._lastLowerMajorPivot, this.StartsAtLastMajorPivot, false))
+                        this.BreakMajorPivot(barIdx, this.WeakSwingHigh, this.StartsAtWeakSwingHigh, true);
                 }
-                else if (!this.BreakMajorPivot(barIdx, close, this._lastUpperMajorPivot, this.StartsAtLastMajorPivotAlt, false))
-                    this.BreakMajorPivot(barIdx, close, this.WeakSwingLow, this.StartsAtWeakSwingLow, true);
+                else if (!this.BreakMajorPivot(barIdx, this._lastUpperMajorPivot, this.StartsAtLastMajorPivotAlt, false))
+                    this.BreakMajorPivot(barIdx, this.WeakSwingLow, this.StartsAtWeakSwingLow, true);
             }
 
-            // The candidate of a side at the highest high (or lowest low) from firstIdx to lastIdx, the earliest on a tie,
-            // typed against the previous pivot of its side.
+            // At the highest high (or lowest low) from firstIdx to lastIdx, the earliest on a tie; typed against the previous pivot of its side.
             private void AddCandidate(int firstIdx, int lastIdx, int side)
             {
                 int best = firstIdx;
@@ -101,10 +97,9 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                 this.MinorPivots.Add(p);
             }
 
-            private double Extreme(int barIdx, int side)
-            {
-                return side > 0 ? this._bars.GetHigh(barIdx) : this._bars.GetLow(barIdx);
-            }
+            double Extreme(int barIdx, int side) { return side > 0 ? this._bars.GetHigh(barIdx) : this._bars.GetLow(barIdx); }
+
+            bool Beyond(int barIdx, Pivot p) { return p.Type > 0 ? this._bars.GetClose(barIdx) > p.Price : this._bars.GetClose(barIdx) < p.Price; }
 
             private void RefreshWeakSwings()
             {
@@ -113,18 +108,17 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                 this.WeakSwingLow = lastIsLow ? null : this.GetLowestMinorPivot(this._lastUpperMajorPivot.BarIdx);
             }
 
-            private void BreakMinorPivot(int barIdx, double close, int idx, Func<Structure, bool> startsThere)
+            private void BreakMinorPivot(int barIdx, int idx, Func<Structure, bool> startsThere)
             {
-                if (idx >= 0 && Beyond(close, this.MinorPivots[idx]) && !this.MinorStructures.Any(startsThere))
+                if (idx >= 0 && this.Beyond(barIdx, this.MinorPivots[idx]) && !this.MinorStructures.Any(startsThere))
                     this.MinorState = this.AddStructure(this.MinorStructures, "Minor ", this.MinorState, this.MinorPivots[idx], barIdx);
             }
 
-            // A major structure at the pivot, then the weak swing itself when it is the one broken, and the swing since as major pivots.
-            private bool BreakMajorPivot(int barIdx, double close, Pivot pivot, Func<Structure, bool> startsThere, bool weakSwing)
+            // Adds the weak swing when it is the one broken, then the swing since as major pivots.
+            private bool BreakMajorPivot(int barIdx, Pivot pivot, Func<Structure, bool> startsThere, bool weakSwing)
             {
-                if (pivot == null || !Beyond(close, pivot) || this.MajorStructures.Any(startsThere))
+                if (pivot == null || !this.Beyond(barIdx, pivot) || this.MajorStructures.Any(startsThere))
                     return false;
-
                 this.MajorState = this.AddStructure(this.MajorStructures, "Major ", this.MajorState, pivot, barIdx);
                 if (weakSwing)
                     this.AddMajorPivot(barIdx, pivot);
@@ -132,9 +126,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                 return true;
             }
 
-            static bool Beyond(double close, Pivot p) { return p.Type > 0 ? close > p.Price : close < p.Price; }
-
-            // A bull structure at a high, a bear one at a low: CHoCH against the state, else BOS.
+            // Bull at a high, bear at a low: CHoCH against the state, else BOS.
             private int AddStructure(List<Structure> structures, string tier, int state, Pivot p, int barIdx)
             {
                 int side = Math.Sign(p.Type);

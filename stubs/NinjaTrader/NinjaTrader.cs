@@ -12,7 +12,7 @@ namespace System.Windows.Media
     public class Brush
     {
         public Brush(string name) { this.Name = name; }
-        public string Name { get; private set; }
+        public readonly string Name;
     }
 
     public static class Brushes
@@ -36,9 +36,9 @@ namespace NinjaTrader.Gui
             this.Width = width;
         }
 
-        public Brush Brush { get; set; }
-        public DashStyleHelper DashStyleHelper { get; set; }
-        public float Width { get; set; }
+        public Brush Brush;
+        public DashStyleHelper DashStyleHelper;
+        public float Width;
     }
 
     public static class Serialize
@@ -53,8 +53,8 @@ namespace NinjaTrader.Gui.Tools
     public class SimpleFont
     {
         public SimpleFont(string family, double size) { this.Family = family; this.Size = size; }
-        public string Family { get; set; }
-        public double Size { get; set; }
+        public string Family;
+        public double Size;
     }
 }
 
