@@ -7,7 +7,7 @@ using NinjaTrader.Gui.Chart;
 using NinjaTrader.NinjaScript;
 using NinjaTrader.NinjaScript.Indicators.ixvivik_studio;
 
-// Does NinjaTrader's part: loads the bars of a CSV file (date,open,high,low,close) and runs Market Structure on them.
+// Does NinjaTrader's part: runs Market Structure on the bars of a CSV file.
 public static class Program
 {
     public static int Main(string[] args)
@@ -19,7 +19,7 @@ public static class Program
         }
         catch (Exception e)
         {
-            Console.Error.WriteLine("usage: example <bars.csv> (lines date,open,high,low,close): " + e.Message);
+            Console.Error.WriteLine("usage: example <bars.csv>: " + e.Message);
             return 2;
         }
 
@@ -34,16 +34,18 @@ public static class Program
         Chart.Run(indicator, bars);
         for (int bar = 0; bar < bars.Count; bar++)
             Console.WriteLine("{0} {1} {2} {3}", bar, bars.GetClose(bar), indicator.MinorState.GetValueAt(bar), indicator.MajorState.GetValueAt(bar));
+        foreach (object drawn in indicator.DrawObjects.Values)
+            Console.WriteLine(drawn);
         return 0;
     }
 
     public static Bars ReadBars(string path)
     {
         Bars bars = new Bars();
-        foreach (string line in File.ReadAllLines(path))
+        foreach (string line in File.ReadLines(path))
         {
-            double[] fields = line.Split(',').Skip(1).Select(field => double.Parse(field, CultureInfo.InvariantCulture)).ToArray();
-            bars.Add(fields[0], fields[1], fields[2], fields[3]);
+            double[] f = line.Split(',').Skip(1).Select(field => double.Parse(field, CultureInfo.InvariantCulture)).ToArray();
+            bars.Add(f[0], f[1], f[2], f[3]);
         }
         return bars;
     }

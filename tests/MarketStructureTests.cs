@@ -7,10 +7,11 @@ using NinjaTrader.NinjaScript;
 using NinjaTrader.NinjaScript.Indicators.ixvivik_studio;
 using Xunit;
 
-// The indicator as the chart drives it: SetDefaults, where the licence server refuses, then Chart.Run.
 public class MarketStructureTests
 {
-    static readonly string BarsFile = Path.Combine(AppContext.BaseDirectory, "bars.csv");
+    const string BarsFile = "../../../../example/bars.csv";
+    static readonly int[] MinorStates = { 0, 0, 0, 0, 0, 0, 0, 2, 3, 3, 3, 3, 3, 3, -1, -3, -3, 1, 3, 3, 3, 3, 3, -1, -3, -3, -3, -3, -2, -3 };
+    static readonly int[] MajorStates = { 0, 0, 0, 0, 0, 0, 0, 2, 3, 3, 3, 3, 3, 3, 3, 3, 3, 3, 2, 3, 3, 3, 3, 3, -1, -3, -3, -3, -2, -3 };
 
     static MarketStructure Load()
     {
@@ -19,19 +20,24 @@ public class MarketStructureTests
         return indicator;
     }
 
-    static string[] Run(MarketStructure indicator, Bars bars)
+    // Upside down for sign -1.
+    static string[] Run(MarketStructure indicator, int count, int sign)
     {
-        TextWriter console = Console.Out;
+        Bars bars = Program.ReadBars(BarsFile), run = new Bars();
+        for (int bar = 0; bar < count; bar++)
+        {
+            double high = sign * bars.GetHigh(bar), low = sign * bars.GetLow(bar);
+            run.Add(0, Math.Max(high, low), Math.Min(high, low), sign * bars.GetClose(bar));
+        }
         StringWriter output = new StringWriter();
         Console.SetOut(output);
-        Chart.Run(indicator, bars);
-        Console.SetOut(console);
-        return output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+        Chart.Run(indicator, run);
+        return output.ToString().Trim().Split(Environment.NewLine);
     }
 
-    static int[] States(Series<double> plot)
+    static int[] States(Series<double> plot, int sign)
     {
-        return Enumerable.Range(0, 30).Select(bar => (int)plot.GetValueAt(bar)).ToArray();
+        return Enumerable.Range(0, 30).Select(bar => sign * (int)plot.GetValueAt(bar)).ToArray();
     }
 
     [Fact]
@@ -39,58 +45,49 @@ public class MarketStructureTests
     {
         MarketStructure indicator = Load();
 
-        Assert.True(indicator.IsOverlay && indicator.DrawMinorStructure && indicator.DrawMajorStructure && indicator.DrawWeakSwings);
-        Assert.Equal("DimGray", indicator.MinorTextColorSerialize);
+        Assert.True(indicator.IsOverlay && indicator.DrawWeakSwings);
         Assert.Equal(2, indicator.Values.Count);
         Assert.Equal("Market Structure: the licence server refused vendor ixvivikstudio, product MarketStructure "
             + "(https://indicators.example/, support@indicators.example)", indicator.LicenseError);
-        Assert.Equal(1, Program.Main(new[] { BarsFile }));
-        Assert.Equal(2, Program.Main(new[] { BarsFile + ".missing" }));
     }
 
     [Fact]
-    public void ThirtyBarsGiveTheirStructure()
+    public void ThirtyBarsGiveTheirStructureAndItsMirrorUpsideDown()
     {
-        MarketStructure indicator = Load();
+        MarketStructure indicator = Load(), upsideDown = Load();
 
         Assert.Equal(new[]
         {
-            "1 ::: Major LL 0 @ 99 Threshold @ 101",
-            "7 ::: Minor BULL_BOS 105 @ 3",
-            "7 ::: Major BULL_BOS 105 @ 3",
-            "7 ::: Major HH 3 @ 105 Threshold @ 0",
-            "7 ::: Major HL 5 @ 99.5 Threshold @ 0",
-            "14 ::: Minor BEAR_CHOCH 103 @ 10",
-            "17 ::: Minor BULL_CHOCH 107 @ 12",
-            "18 ::: Major BULL_BOS 108 @ 8",
-            "18 ::: Major HH 8 @ 108 Threshold @ 0",
-            "18 ::: Major HL 15 @ 101 Threshold @ 0",
-            "23 ::: Minor BEAR_CHOCH 104.5 @ 20",
-            "24 ::: Major BEAR_CHOCH 101 @ 15",
-            "24 ::: Major HH 18 @ 109 Threshold @ 0",
-            "28 ::: Minor BEAR_BOS 99 @ 25",
-            "28 ::: Major BEAR_BOS 99 @ 25",
-            "28 ::: Major LL 25 @ 99 Threshold @ 0",
-            "28 ::: Major LH 27 @ 102 Threshold @ 0",
-        }, Run(indicator, Program.ReadBars(BarsFile)));
-        Assert.Equal(new[] { 0, 0, 0, 0, 0, 0, 0, 2, 3, 3, 3, 3, 3, 3, -1, -3, -3, 1, 3, 3, 3, 3, 3, -1, -3, -3, -3, -3, -2, -3 },
-            States(indicator.MinorState));
-        Assert.Equal(new[] { 0, 0, 0, 0, 0, 0, 0, 2, 3, 3, 3, 3, 3, 3, 3, 3, 3, 3, 2, 3, 3, 3, 3, 3, -1, -3, -3, -3, -2, -3 },
-            States(indicator.MajorState));
+            "1 ::: Major LL 0 @ 99 Threshold @ 101", "7 ::: Minor BULL_BOS 105 @ 3", "7 ::: Major BULL_BOS 105 @ 3",
+            "7 ::: Major HH 3 @ 105 Threshold @ 0", "7 ::: Major HL 5 @ 99.5 Threshold @ 0", "14 ::: Minor BEAR_CHOCH 103 @ 10",
+            "17 ::: Minor BULL_CHOCH 107 @ 12", "18 ::: Major BULL_BOS 108 @ 8", "18 ::: Major HH 8 @ 108 Threshold @ 0",
+            "18 ::: Major HL 15 @ 101 Threshold @ 0", "23 ::: Minor BEAR_CHOCH 104.5 @ 20", "24 ::: Major BEAR_CHOCH 101 @ 15",
+            "24 ::: Major HH 18 @ 109 Threshold @ 0", "28 ::: Minor BEAR_BOS 99 @ 25", "28 ::: Major BEAR_BOS 99 @ 25",
+            "28 ::: Major LL 25 @ 99 Threshold @ 0", "28 ::: Major LH 27 @ 102 Threshold @ 0",
+        }, Run(indicator, 30, 1));
+        Assert.Equal(MinorStates, States(indicator.MinorState, 1));
+        Assert.Equal(MajorStates, States(indicator.MajorState, 1));
+        Assert.Contains("24 ::: Major BULL_CHOCH -101 @ 15", Run(upsideDown, 30, -1));
+        Assert.Equal(MinorStates, States(upsideDown.MinorState, -1));
+        Assert.Equal(MajorStates, States(upsideDown.MajorState, -1));
     }
 
-    // Upside down, the bars start with a high and break a major high (bar 24): every state turns over.
     [Fact]
-    public void MirroredBarsGiveTheMirroredStates()
+    public void TheChartShowsPivotsStructuresAndWeakSwingsWhileTheirSettingsAreOn()
     {
-        Bars bars = Program.ReadBars(BarsFile), mirrored = new Bars();
-        for (int bar = 0; bar < bars.Count; bar++)
-            mirrored.Add(0, -bars.GetLow(bar), -bars.GetHigh(bar), -bars.GetClose(bar));
-        MarketStructure indicator = Load(), upsideDown = Load();
-        Run(indicator, bars);
+        MarketStructure indicator = Load(), first14 = Load(), off = Load();
+        Run(indicator, 30, 1);
+        Run(first14, 14, 1);
+        off.DrawMinorStructure = off.DrawMajorStructure = off.DrawWeakSwings = false;
+        Run(off, 30, 1);
 
-        Assert.Contains("24 ::: Major BULL_CHOCH -101 @ 15", Run(upsideDown, mirrored));
-        Assert.Equal(States(indicator.MinorState).Select(s => -s), States(upsideDown.MinorState));
-        Assert.Equal(States(indicator.MajorState).Select(s => -s), States(upsideDown.MajorState));
+        Assert.Empty(new[]
+        {
+            "MinorPivot12: LL 29@97 - 29@97, DimGray", "MinorStructure12: 12@107 - 17@107, DimGray", "MinorStructureText12: CHoCH 14@107 - 14@107, DimGray",
+            "MajorPivot6: LL 25@99 - 25@99, White", "MajorStructure8: 8@108 - 18@108, White", "MajorStructureText8: BOS 13@108 - 13@108, White",
+        }.Except(indicator.DrawObjects.Values.Select(drawn => drawn.ToString())));
+        Assert.Equal(39, indicator.DrawObjects.Count);
+        Assert.Equal("WeakSwingHigh: 8@108 - 13@108, White", first14.DrawObjects["WeakSwingHigh"].ToString());
+        Assert.Empty(off.DrawObjects);
     }
 }

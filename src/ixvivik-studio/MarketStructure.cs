@@ -4,11 +4,13 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using System.Windows.Media;
 using System.Xml.Serialization;
 using NinjaTrader.Data;
 using NinjaTrader.Gui;
 using NinjaTrader.Gui.Tools;
 using NinjaTrader.NinjaScript;
+using NinjaTrader.NinjaScript.DrawingTools;
 #endregion
 
 namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
@@ -352,6 +354,47 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
             _ms.Update(CurrentBar);
             MinorState[0] = this._ms.MinorState;
             MajorState[0] = this._ms.MajorState;
+
+            if (DrawMinorStructure)
+                DrawStructure("Minor", _ms.MinorPivots, _ms.MinorStructures, MinorTextFont, MinorTextColor, MinorStructureLineStyle);
+            if (DrawMajorStructure)
+                DrawStructure("Major", _ms.MajorPivots, _ms.MajorStructures, MajorTextFont, MajorTextColor, MajorStructureLineStyle);
+            if (DrawWeakSwings)
+            {
+                DrawWeakSwing("WeakSwingHigh", _ms.WeakSwingHigh);
+                DrawWeakSwing("WeakSwingLow", _ms.WeakSwingLow);
+            }
+        }
+
+        void DrawStructure(string tier, List<Pivot> pivots, List<Structure> structures, SimpleFont font, Brush color, Stroke line)
+        {
+            for (int i = Math.Max(0, pivots.Count - 2); i < pivots.Count; i = i + 1)
+                DrawLabel(tier + "Pivot" + i, PivotTypeToString(pivots[i].Type), pivots[i].BarIdx, pivots[i].Price, pivots[i].Type, font, color);
+
+            foreach (Structure s in structures.Where(s => s.EndIdx == CurrentBar))
+            {
+                DrawLine(tier + "Structure" + s.StartIdx, s.StartIdx, s.Value, line);
+                DrawLabel(tier + "StructureText" + s.StartIdx, s.Type == BULL_BOS || s.Type == BEAR_BOS ? "BOS" : "CHoCH", (s.StartIdx + s.EndIdx) / 2, s.Value, s.Type, font, color);
+            }
+        }
+
+        void DrawWeakSwing(string tag, Pivot p)
+        {
+            if (p == null)
+                RemoveDrawObject(tag);
+            else
+                DrawLine(tag, p.BarIdx, p.Price, WeakSwingsLineStyle);
+        }
+
+        void DrawLine(string tag, int barIdx, double price, Stroke line)
+        {
+            Draw.Line(this, tag, false, CurrentBar - barIdx, price, 0, price, line.Brush, line.DashStyleHelper, (int)line.Width);
+        }
+
+        void DrawLabel(string tag, string text, int barIdx, double price, int type, SimpleFont font, Brush color)
+        {
+            Draw.Text(this, tag, false, text, CurrentBar - barIdx, price, type > 0 ? 10 : -10, color, font, System.Windows.TextAlignment.Center,
+                Brushes.Transparent, Brushes.Transparent, 0);
         }
     }
 }

@@ -2,17 +2,26 @@
 // only what the indicator and the example call, under NinjaTrader's own names and namespaces.
 using System;
 using System.Collections.Generic;
+using System.Windows;
 using System.Windows.Media;
 using NinjaTrader.Data;
+using NinjaTrader.Gui;
+using NinjaTrader.Gui.Tools;
 using NinjaTrader.NinjaScript;
+using NinjaTrader.NinjaScript.DrawingTools;
 using NinjaTrader.NinjaScript.Indicators;
+
+namespace System.Windows
+{
+    public enum TextAlignment { Center }
+}
 
 namespace System.Windows.Media
 {
     public class Brush
     {
-        public Brush(string name) { this.Name = name; }
         public readonly string Name;
+        public Brush(string name) { this.Name = name; }
     }
 
     public static class Brushes
@@ -27,6 +36,10 @@ namespace NinjaTrader.Gui
 
     public class Stroke
     {
+        public Brush Brush;
+        public DashStyleHelper DashStyleHelper;
+        public float Width;
+
         public Stroke(Brush brush, float width) : this(brush, DashStyleHelper.Solid, width) { }
 
         public Stroke(Brush brush, DashStyleHelper dashStyleHelper, float width)
@@ -35,10 +48,6 @@ namespace NinjaTrader.Gui
             this.DashStyleHelper = dashStyleHelper;
             this.Width = width;
         }
-
-        public Brush Brush;
-        public DashStyleHelper DashStyleHelper;
-        public float Width;
     }
 
     public static class Serialize
@@ -52,9 +61,7 @@ namespace NinjaTrader.Gui.Tools
 {
     public class SimpleFont
     {
-        public SimpleFont(string family, double size) { this.Family = family; this.Size = size; }
-        public string Family;
-        public double Size;
+        public SimpleFont(string family, double size) { }
     }
 }
 
@@ -64,7 +71,6 @@ namespace NinjaTrader.Gui.Chart
 
     public static class Chart
     {
-        // Hands the bars to the indicator, then updates it once on each bar's close (Calculate.OnBarClose).
         public static void Run(Indicator indicator, Bars bars)
         {
             indicator.BarsArray = new[] { bars };
@@ -93,8 +99,40 @@ namespace NinjaTrader.Code
 {
     public static class Output
     {
-        // The Output window is standard output here.
         public static void Process(string text, PrintTo printTo) { Console.WriteLine(text); }
+    }
+}
+
+namespace NinjaTrader.NinjaScript.DrawingTools
+{
+    // What it was given, bars ago turned into bar indexes, as one line.
+    public class DrawingTool
+    {
+        private readonly string _line;
+
+        internal DrawingTool(NinjaScriptBase owner, string tag, string text, int startBarsAgo, double startY, int endBarsAgo, double endY, Brush brush)
+        {
+            this._line = string.Format("{0}: {1}{2}@{3} - {4}@{5}, {6}", tag, text, owner.CurrentBar - startBarsAgo, startY,
+                owner.CurrentBar - endBarsAgo, endY, brush.Name);
+            owner.DrawObjects[tag] = this;
+        }
+
+        public override string ToString() { return this._line; }
+    }
+
+    public static class Draw
+    {
+        public static DrawingTool Line(NinjaScriptBase owner, string tag, bool isAutoScale, int startBarsAgo, double startY, int endBarsAgo,
+            double endY, Brush brush, DashStyleHelper dashStyle, int width)
+        {
+            return new DrawingTool(owner, tag, "", startBarsAgo, startY, endBarsAgo, endY, brush);
+        }
+
+        public static DrawingTool Text(NinjaScriptBase owner, string tag, bool isAutoScale, string text, int barsAgo, double y, int yPixelOffset,
+            Brush textBrush, SimpleFont font, TextAlignment alignment, Brush outlineBrush, Brush areaBrush, int areaOpacity)
+        {
+            return new DrawingTool(owner, tag, text + " ", barsAgo, y, barsAgo, y, textBrush);
+        }
     }
 }
 
@@ -110,24 +148,17 @@ namespace NinjaTrader.NinjaScript
         private readonly Dictionary<int, T> _values = new Dictionary<int, T>();
 
         public Series(NinjaScriptBase owner) { this._owner = owner; }
-
-        public T this[int barsAgo]
-        {
-            set { this._values[this._owner.CurrentBar - barsAgo] = value; }
-        }
-
-        public T GetValueAt(int barIndex)
-        {
-            T value;
-            this._values.TryGetValue(barIndex, out value);
-            return value;
-        }
+        public T this[int barsAgo] { set { this._values[this._owner.CurrentBar - barsAgo] = value; } }
+        public T GetValueAt(int barIndex) { return this._values[barIndex]; }
     }
 
     public abstract class NinjaScriptBase
     {
+        public readonly Dictionary<string, DrawingTool> DrawObjects = new Dictionary<string, DrawingTool>();
         public State State { get; private set; }
         public int CurrentBar { get; private set; }
+
+        public void RemoveDrawObject(string tag) { this.DrawObjects.Remove(tag); }
 
         public void SetState(State state)
         {
@@ -144,12 +175,6 @@ namespace NinjaTrader.NinjaScript
         protected virtual void OnStateChange() { }
         protected virtual void OnBarUpdate() { }
     }
-
-    // The vendor's licence server: a stand-in that always refuses.
-    internal static class LicenseServer
-    {
-        public static bool Grants(string vendor, string product) { return false; }
-    }
 }
 
 namespace NinjaTrader.NinjaScript.Indicators
@@ -164,17 +189,14 @@ namespace NinjaTrader.NinjaScript.Indicators
             PaintPriceMarkers, IsSuspendedWhileInactive, ShowTransparentPlotsInDataBox;
 
         public Bars[] BarsArray { get; internal set; }
-
-        // The licence server's refusal, as one line.
         public string LicenseError { get; private set; }
 
         protected void AddPlot(Brush brush, string name) { this.Values.Add(new Series<double>(this)); }
 
+        // The licence server, a stand-in, always refuses.
         protected void VendorLicense(string vendor, string product, string url, string email)
         {
-            if (!LicenseServer.Grants(vendor, product))
-                this.LicenseError = string.Format("{0}: the licence server refused vendor {1}, product {2} ({3}, {4})",
-                    this.Name, vendor, product, url, email);
+            this.LicenseError = string.Format("{0}: the licence server refused vendor {1}, product {2} ({3}, {4})", this.Name, vendor, product, url, email);
         }
     }
 }
