@@ -46,7 +46,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                     int side = Math.Sign(last.Type);
                     if (side * Extreme(barIdx, side) > side * last.Price)
                     {
-                        this.MinorPivots.Remove(last);
+                        this.MinorPivots.RemoveAt(this.MinorPivots.Count - 1);
                         AddCandidate(barIdx, barIdx, side);
                     }
                     else if (side * close < side * last.Threshold)
