@@ -25,10 +25,7 @@ public class MarketStructureTests
     {
         Bars bars = Program.ReadBars(BarsFile), run = new Bars();
         for (int bar = 0; bar < count; bar++)
-        {
-            double high = sign * bars.GetHigh(bar), low = sign * bars.GetLow(bar);
-            run.Add(0, Math.Max(high, low), Math.Min(high, low), sign * bars.GetClose(bar));
-        }
+            run.Add(0, sign > 0 ? bars.GetHigh(bar) : -bars.GetLow(bar), sign > 0 ? bars.GetLow(bar) : -bars.GetHigh(bar), sign * bars.GetClose(bar));
         StringWriter output = new StringWriter();
         Console.SetOut(output);
         Chart.Run(indicator, run);
@@ -67,19 +64,17 @@ public class MarketStructureTests
         }, Run(indicator, 30, 1));
         Assert.Equal(MinorStates, States(indicator.MinorState, 1));
         Assert.Equal(MajorStates, States(indicator.MajorState, 1));
-        Assert.Contains("24 ::: Major BULL_CHOCH -101 @ 15", Run(upsideDown, 30, -1));
+        Assert.Equal("1 ::: Major HH 0 @ -99 Threshold @ -101", Run(upsideDown, 30, -1)[0]);
         Assert.Equal(MinorStates, States(upsideDown.MinorState, -1));
         Assert.Equal(MajorStates, States(upsideDown.MajorState, -1));
     }
 
     [Fact]
-    public void TheChartShowsPivotsStructuresAndWeakSwingsWhileTheirSettingsAreOn()
+    public void TheChartShowsPivotsStructuresAndWeakSwings()
     {
-        MarketStructure indicator = Load(), first14 = Load(), off = Load();
+        MarketStructure indicator = Load(), first14 = Load();
         Run(indicator, 30, 1);
         Run(first14, 14, 1);
-        off.DrawMinorStructure = off.DrawMajorStructure = off.DrawWeakSwings = false;
-        Run(off, 30, 1);
 
         Assert.Empty(new[]
         {
@@ -88,6 +83,15 @@ public class MarketStructureTests
         }.Except(indicator.DrawObjects.Values.Select(drawn => drawn.ToString())));
         Assert.Equal(39, indicator.DrawObjects.Count);
         Assert.Equal("WeakSwingHigh: 8@108 - 13@108, White", first14.DrawObjects["WeakSwingHigh"].ToString());
-        Assert.Empty(off.DrawObjects);
+    }
+
+    [Fact]
+    public void NothingIsDrawnWithTheDrawSettingsOff()
+    {
+        MarketStructure indicator = Load();
+        indicator.DrawMinorStructure = indicator.DrawMajorStructure = indicator.DrawWeakSwings = false;
+        Run(indicator, 30, 1);
+
+        Assert.Empty(indicator.DrawObjects);
     }
 }

@@ -85,7 +85,7 @@ namespace NinjaTrader.Data
 {
     public class Bars
     {
-        private readonly List<double[]> _bars = new List<double[]>();
+        readonly List<double[]> _bars = new List<double[]>();
 
         public int Count { get { return this._bars.Count; } }
         public void Add(double open, double high, double low, double close) { this._bars.Add(new[] { open, high, low, close }); }
@@ -108,7 +108,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools
     // What it was given, bars ago turned into bar indexes, as one line.
     public class DrawingTool
     {
-        private readonly string _line;
+        readonly string _line;
 
         internal DrawingTool(NinjaScriptBase owner, string tag, string text, int startBarsAgo, double startY, int endBarsAgo, double endY, Brush brush)
         {
@@ -144,8 +144,8 @@ namespace NinjaTrader.NinjaScript
 
     public class Series<T>
     {
-        private readonly NinjaScriptBase _owner;
-        private readonly Dictionary<int, T> _values = new Dictionary<int, T>();
+        readonly NinjaScriptBase _owner;
+        readonly Dictionary<int, T> _values = new Dictionary<int, T>();
 
         public Series(NinjaScriptBase owner) { this._owner = owner; }
         public T this[int barsAgo] { set { this._values[this._owner.CurrentBar - barsAgo] = value; } }
