@@ -119,10 +119,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
 
             public override string ToString()
             {
-                return string.Format("{0} {1} @ {2} Threshold @ {3}", new object[4]
-                {
-                    PivotTypeToString(this.Type), this.BarIdx, this.Price, this.Threshold
-                });
+                return string.Format("{0} {1} @ {2} Threshold @ {3}", PivotTypeToString(this.Type), this.BarIdx, this.Price, this.Threshold);
             }
         }
 
@@ -136,11 +133,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
 
             public override string ToString()
             {
-                return string.Format("{0} {1} @ {2}", new object[3]
-                {
-                    StructureTypeToString(this.Type),
-                    (Value), StartIdx
-                });
+                return string.Format("{0} {1} @ {2}", StructureTypeToString(this.Type), Value, StartIdx);
             }
         }
         #endregion
