@@ -318,7 +318,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                 VendorLicense("ixvivikstudio", "MarketStructure", "https://indicators.example/", "support@indicators.example");
 
                 #region Parameters
-                DrawMinorStructure = bool.Parse("True");
+                DrawMinorStructure = true;
                 MinorTextFont = new SimpleFont("Arial", 10);
                 MinorTextColor = System.Windows.Media.Brushes.DimGray;
                 MinorStructureLineStyle = new Stroke(System.Windows.Media.Brushes.DimGray, 1);
