@@ -65,12 +65,12 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                 if (this.MinorPivots[count - 1].Type > 0)
                 {
                     BreakMinorPivot(barIdx, count - 3, StartsAtThirdLastMinorPivot);
-                    BreakMinorPivot(barIdx, count - 2, StartsAtSecondLastMinorPivotAlt);
+                    BreakMinorPivot(barIdx, count - 2, StartsAtSecondLastMinorPivot);
                 }
                 else
                 {
                     BreakMinorPivot(barIdx, count - 2, StartsAtSecondLastMinorPivot);
-                    BreakMinorPivot(barIdx, count - 3, StartsAtThirdLastMinorPivotAlt);
+                    BreakMinorPivot(barIdx, count - 3, StartsAtThirdLastMinorPivot);
                 }
 
                 if (this.MajorPivots[this.MajorPivots.Count - 1].Type < 0)
@@ -78,7 +78,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                     if (!BreakMajorPivot(barIdx, this._lastLowerMajorPivot, StartsAtLastMajorPivot, false))
                         BreakMajorPivot(barIdx, this.WeakSwingHigh, StartsAtWeakSwingHigh, true);
                 }
-                else if (!BreakMajorPivot(barIdx, this._lastUpperMajorPivot, StartsAtLastMajorPivotAlt, false))
+                else if (!BreakMajorPivot(barIdx, this._lastUpperMajorPivot, StartsAtLastMajorPivot, false))
                     BreakMajorPivot(barIdx, this.WeakSwingLow, StartsAtWeakSwingLow, true);
             }
 

@@ -275,9 +275,6 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
             #region Update MinorState
             bool StartsAtSecondLastMinorPivot(Structure m) { return m.StartIdx == MinorPivots[MinorPivots.Count - 2].BarIdx; }
             bool StartsAtThirdLastMinorPivot(Structure m) { return m.StartIdx == MinorPivots[MinorPivots.Count - 3].BarIdx; }
-
-            bool StartsAtSecondLastMinorPivotAlt(Structure m) { return m.StartIdx == MinorPivots[MinorPivots.Count - 2].BarIdx; }
-            bool StartsAtThirdLastMinorPivotAlt(Structure m) { return m.StartIdx == MinorPivots[MinorPivots.Count - 3].BarIdx; }
  
             #endregion
  
@@ -287,8 +284,6 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
             bool StartsAtWeakSwingLow(Structure m) { return m.StartIdx == WeakSwingLow.BarIdx; }
 
             bool StartsAtLastMajorPivot(Structure m) { return m.StartIdx == MajorPivots[MajorPivots.Count - 1].BarIdx; }
-
-            bool StartsAtLastMajorPivotAlt(Structure m) { return m.StartIdx == MajorPivots[MajorPivots.Count - 1].BarIdx; }
             #endregion
              
  
