@@ -85,7 +85,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
             void AddCandidate(int firstIdx, int lastIdx, int side)
             {
                 int best = firstIdx;
-                for (int i = firstIdx + 1; i <= lastIdx; i = i + 1)
+                for (int i = firstIdx + 1; i <= lastIdx; i++)
                 {
                     if (side * Extreme(i, side) > side * Extreme(best, side))
                         best = i;

@@ -190,7 +190,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                     {
                         if (this.MajorPivots[idx].Type > 0)
                             return this.MajorPivots[idx];
-                        idx = idx - 1;
+                        idx--;
                     }
 
                     return null;
@@ -207,7 +207,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                     {
                         if (this.MajorPivots[idx].Type < 0 )
                             return this.MajorPivots[idx];
-                        idx = idx - 1;
+                        idx--;
                     }
 
                     return null;
@@ -219,7 +219,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                 double minPrice = double.MaxValue;
                 Pivot p = null;
 
-                for (int i = this.MinorPivots.Count - 1; i >= 0; i = i - 1)
+                for (int i = this.MinorPivots.Count - 1; i >= 0; i--)
                 {
                     if (this.MinorPivots[i].BarIdx <= fromIdx)
                         break;
@@ -246,7 +246,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                 double maxPrice = double.MinValue;
  
 
-                for (int i = this.MinorPivots.Count - 1; i >= 0; i = i - 1)
+                for (int i = this.MinorPivots.Count - 1; i >= 0; i--)
                 {
                     if (this.MinorPivots[i].BarIdx <= fromIdx)
                         break;
@@ -356,7 +356,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
 
         void DrawStructure(string tier, List<Pivot> pivots, List<Structure> structures, SimpleFont font, Brush color, Stroke line)
         {
-            for (int i = Math.Max(0, pivots.Count - 2); i < pivots.Count; i = i + 1)
+            for (int i = Math.Max(0, pivots.Count - 2); i < pivots.Count; i++)
                 DrawLabel(tier + "Pivot" + i, PivotTypeToString(pivots[i].Type), pivots[i].BarIdx, pivots[i].Price, pivots[i].Type, font, color);
 
             foreach (Structure s in structures.Where(s => s.EndIdx == CurrentBar))
