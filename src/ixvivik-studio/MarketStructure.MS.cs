@@ -56,8 +56,8 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                 if (last.IsFixed)
                 {
                     bool lastMajorIsLow = this.MajorPivots[this.MajorPivots.Count - 1].Type < 0;
-                    this.WeakSwingHigh = lastMajorIsLow ? GetHighestMinorPivot(this._lastLowerMajorPivot.BarIdx) : null;
-                    this.WeakSwingLow = lastMajorIsLow ? null : GetLowestMinorPivot(this._lastUpperMajorPivot.BarIdx);
+                    this.WeakSwingHigh = lastMajorIsLow ? GetHighestMinorPivot(this.LastLowerMajorPivot.BarIdx) : null;
+                    this.WeakSwingLow = lastMajorIsLow ? null : GetLowestMinorPivot(this.LastUpperMajorPivot.BarIdx);
                     AddCandidate(last.BarIdx + 1, barIdx, -Math.Sign(last.Type));
                 }
 
@@ -75,10 +75,10 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
 
                 if (this.MajorPivots[this.MajorPivots.Count - 1].Type < 0)
                 {
-                    if (!BreakMajorPivot(barIdx, this._lastLowerMajorPivot, StartsAtLastMajorPivot, false))
+                    if (!BreakMajorPivot(barIdx, this.LastLowerMajorPivot, StartsAtLastMajorPivot, false))
                         BreakMajorPivot(barIdx, this.WeakSwingHigh, StartsAtWeakSwingHigh, true);
                 }
-                else if (!BreakMajorPivot(barIdx, this._lastUpperMajorPivot, StartsAtLastMajorPivot, false))
+                else if (!BreakMajorPivot(barIdx, this.LastUpperMajorPivot, StartsAtLastMajorPivot, false))
                     BreakMajorPivot(barIdx, this.WeakSwingLow, StartsAtWeakSwingLow, true);
             }
 

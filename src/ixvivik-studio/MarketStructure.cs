@@ -180,7 +180,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
             private double _initLow = 0;
             private int _initBarIdx = 0;
 
-            private Pivot _lastUpperMajorPivot
+            private Pivot LastUpperMajorPivot
             {
                 get
                 {
@@ -197,7 +197,7 @@ namespace NinjaTrader.NinjaScript.Indicators.ixvivik_studio
                 }
             }
 
-            private Pivot _lastLowerMajorPivot
+            private Pivot LastLowerMajorPivot
             {
                 get
                 {
